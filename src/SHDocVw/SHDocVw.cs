@@ -66,4 +66,14 @@ namespace SHDocVw {
         }
         #endregion
     }
+
+    /// <summary>
+    //Browsing through the WebBrowser control and Internet Explorer; the base of IWebBrowserApp.
+    ///</summary>
+    [TypeIdentifier]
+    [Guid("EAB22AC1-30C1-11CF-A7EB-0000C05BAE0B")]
+    [ComImport()]
+    public interface IWebBrowser
+    {
+    }
 }
