@@ -31,7 +31,13 @@ namespace Telbeno.Lmo.Controls
             try
             {
                 InitializeComponent();
-                this.DataContext = new ClausesAndContractsViewModel();
+                ClausesAndContractsViewModel viewModel = new ClausesAndContractsViewModel();
+                this.DataContext = viewModel;
+                // The saved choices are selected in the lists; choosing areas of law selects the
+                // agreements again.
+                SelectItems(this.lbAreaOfLaws, viewModel.SelectedAreaOfLaws);
+                SelectItems(this.lbTypesOfAgreement, viewModel.SelectedAgreements);
+                SelectItems(this.lbGoverningLaws, viewModel.SelectedGoverningLaws);
             }
             catch (Exception ex)
             {
@@ -168,6 +174,8 @@ namespace Telbeno.Lmo.Controls
                 // Only the key matters, since the value is never logged; repeated changes in one
                 // session still count once.
                 this.m_CCInstrumentation[InstrumentationCategory.CaseAreaOfLaw] = String.Empty;
+                KeepSelection(((ClausesAndContractsViewModel)this.DataContext).SelectedAreaOfLaws, e);
+                SelectItems(this.lbTypesOfAgreement, ((ClausesAndContractsViewModel)this.DataContext).SelectedAgreements);
             }
             catch (Exception ex)
             {
@@ -185,6 +193,7 @@ namespace Telbeno.Lmo.Controls
             try
             {
                 this.m_CCInstrumentation[InstrumentationCategory.CaseAgreementTypes] = String.Empty;
+                KeepSelection(((ClausesAndContractsViewModel)this.DataContext).SelectedAgreements, e);
             }
             catch (Exception ex)
             {
@@ -203,10 +212,44 @@ namespace Telbeno.Lmo.Controls
             try
             {
                 this.m_CCInstrumentation[InstrumentationCategory.CaseGoverningLaw] = String.Empty;
+                KeepSelection(((ClausesAndContractsViewModel)this.DataContext).SelectedGoverningLaws, e);
             }
             catch (Exception ex)
             {
                 Logger.AddInTrace.WriteException(ex);
+            }
+        }
+
+        /// <summary>
+        /// Selects the given items in a list.
+        /// </summary>
+        private static void SelectItems(ListBox listBox, IEnumerable<XElement> items)
+        {
+            foreach (XElement item in items.ToList())
+            {
+                if (!listBox.SelectedItems.Contains(item))
+                {
+                    listBox.SelectedItems.Add(item);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Keeps a view model's selection in step with the selection change of its list.
+        /// </summary>
+        private static void KeepSelection(Collection<XElement> selection, SelectionChangedEventArgs e)
+        {
+            foreach (XElement item in e.RemovedItems)
+            {
+                selection.Remove(item);
+            }
+
+            foreach (XElement item in e.AddedItems)
+            {
+                if (!selection.Contains(item))
+                {
+                    selection.Add(item);
+                }
             }
         }
 
