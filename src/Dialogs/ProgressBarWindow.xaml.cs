@@ -8,6 +8,8 @@ namespace Telbeno.Lmo.Dialogs
     /// </summary>
     public partial class ProgressBarWindow : Window, IDisposable
     {
+        private bool m_closed;
+
         public ProgressBarWindow()
         {
             InitializeComponent();
@@ -20,14 +22,20 @@ namespace Telbeno.Lmo.Dialogs
         }
 
         /// <summary>
-        /// Closes the window if it is still open.
+        /// Closes the window unless it is closed already.
         /// </summary>
         public void Dispose()
         {
-            if (IsLoaded)
+            if (!m_closed)
             {
                 Close();
             }
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            m_closed = true;
+            base.OnClosed(e);
         }
     }
 }
