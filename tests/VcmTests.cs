@@ -40,22 +40,36 @@ namespace Telbeno.Lmo.Dialogs.Tests
             m_server.Dispose();
         }
 
-        [Fact]
-        public void TheServiceAnswersWithTheVersionConfiguration()
+        [Theory]
+        [InlineData("1.1.00", "1")]
+        [InlineData("1.0.00", "2")]
+        public void TheServiceAnswersWithTheStatusOfTheBuild(string buildVersion, string status)
         {
-            string config = new VCMMgr().RetrieveConfig(ProductRequest());
+            TelbenoVcmConfiguration.Current.LoadConfig(new VCMMgr().RetrieveConfig(ProductRequest(buildVersion)));
 
-            Assert.Equal(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LMO-WORD.xml")), config);
-            TelbenoVcmConfiguration.Current.LoadConfig(config);
             Assert.True(TelbenoVcmConfiguration.Current.ConfigLoaded);
-            Assert.Equal("2", TelbenoVcmConfiguration.Current.VersionUpdate.Attribute("status").Value);
+            Assert.Equal(status, TelbenoVcmConfiguration.Current.VersionUpdate.Attribute("status").Value);
             Assert.Equal(new[] { "1", "2" }, TelbenoVcmConfiguration.Current.VersionUpdateData.Elements("versionerror").Select(error => error.Attribute("status").Value));
+        }
+
+        [Fact]
+        public void TheInstallerAddressOfTheAnswerDownloads()
+        {
+            XDocument answer = XDocument.Parse(new VCMMgr().RetrieveConfig(ProductRequest("1.0.00")));
+            string installer = Path.GetTempFileName();
+
+            using (WebClient webClient = new WebClient())
+            {
+                webClient.DownloadFile(new Uri(answer.Descendants("download64Url").First().Value), installer);
+            }
+
+            Assert.Equal(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "downloads", "Setup64.msi")), File.ReadAllText(installer));
         }
 
         [Fact]
         public void TheHeldETagGivesNotModified()
         {
-            VCMData request = ProductRequest();
+            VCMData request = ProductRequest("1.0.00");
             VCMMgr vcm = new VCMMgr();
             vcm.RetrieveConfig(request);
 
@@ -68,11 +82,11 @@ namespace Telbeno.Lmo.Dialogs.Tests
             Assert.Throws<ServerException>(() => new VCMMgr().RetrieveConfig(new VCMData { ProductId = "UNKNOWN", ETagId = "0" }));
         }
 
-        // The request ManualUpgrade makes: the product id of VersionConfig.xml, no configuration held.
-        private static VCMData ProductRequest()
+        // The request ManualUpgrade makes: the product id of VersionConfig.xml, the build, no configuration held.
+        private static VCMData ProductRequest(string buildVersion)
         {
             XDocument versionConfig = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UserFolder", "VersionConfig.xml"));
-            return new VCMData { ProductId = versionConfig.Root.Element("VCMProductId").Value, ETagId = "0" };
+            return new VCMData { ProductId = versionConfig.Root.Element("VCMProductId").Value, BuildVersion = buildVersion, ETagId = "0" };
         }
     }
 }
