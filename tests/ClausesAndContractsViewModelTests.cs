@@ -16,7 +16,7 @@ namespace Telbeno.Lmo.Dialogs.Tests
         [Fact]
         public void SavedChoicesReachThePrecedentSearch()
         {
-            UserFolder.Create();
+            string folder = UserFolder.Create();
 
             PrecedentSearchCriteria criteria = ClausesAndContractsViewModel.FillPrecedentSearchCriteria(new PrecedentSearchCriteria());
 
@@ -38,6 +38,11 @@ namespace Telbeno.Lmo.Dialogs.Tests
             Assert.Equal(new[] { "Employment" }, criteria.ClauseAreaOfLaw);
             Assert.Equal(new[] { "EmploymentContract" }, criteria.ClausesAgreement);
             Assert.Equal(new[] { "Delaware" }, criteria.ClausesGoverningLaw);
+
+            // The next start reads them from the file.
+            XElement written = XDocument.Load(folder + "Preferences.xml").Root.Element("clausesandcontracts");
+            Assert.Equal("Employment", written.Element("casesareasoflaw").Element("casesareaoflaw").Attribute("id").Value);
+            Assert.Equal("Delaware", written.Element("casesgoverninglaws").Element("casesgoverninglaw").Attribute("id").Value);
         }
 
         [Fact]

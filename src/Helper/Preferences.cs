@@ -6,7 +6,8 @@ namespace Telbeno.Lmo.Helper
 {
     /// <summary>
     /// The user's preferences (Preferences.xml of the user folder), kept in memory so that every
-    /// reader sees the changes the dialogs make, and the configuration (Config.xml).
+    /// reader sees the changes the dialogs make, and written to Preferences.xml on each change so
+    /// that the next start reads them; and the configuration (Config.xml).
     /// </summary>
     public sealed class Preferences
     {
@@ -25,7 +26,7 @@ namespace Telbeno.Lmo.Helper
 
         /// <summary>
         /// The preferences element of the user folder's Preferences.xml, loaded once for each
-        /// user folder.
+        /// user folder; a change of it is saved to that file.
         /// </summary>
         public XElement UserPreferencesElement
         {
@@ -34,7 +35,9 @@ namespace Telbeno.Lmo.Helper
                 string path = TelbenoConfiguration.TelbenoConfigurationInstance.TelbenoUserFolderPath + "Preferences.xml";
                 if (m_userPreferences == null || m_userPreferencesPath != path)
                 {
-                    m_userPreferences = XDocument.Load(path).Root;
+                    XDocument document = XDocument.Load(path);
+                    document.Changed += (sender, e) => document.Save(path);
+                    m_userPreferences = document.Root;
                     m_userPreferencesPath = path;
                 }
 
