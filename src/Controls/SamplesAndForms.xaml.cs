@@ -23,8 +23,8 @@ namespace Telbeno.Lmo.Controls
         /// </summary>
         private int m_noOfLevels;
         /// <summary>
-        /// Depth of the path matched so far. It is never reset here, so it carries across recursive
-        /// calls and across separate runs of SelecteItem on this instance.
+        /// Depth of the path matched so far. It carries into the recursive calls; a branch that
+        /// selects nothing gives its level back, and each load of the tree starts again at 0.
         /// </summary>
         private int m_currentLevel;
         /// <summary>
@@ -109,6 +109,8 @@ namespace Telbeno.Lmo.Controls
                             {
                                 break;
                             }
+
+                            this.m_currentLevel--;
                         }
                     }
 
@@ -132,6 +134,7 @@ namespace Telbeno.Lmo.Controls
                 // Preselection runs on TreeView Loaded, when the top-level containers exist;
                 // SelectedAreaOfLaw being null throws and is only logged.
                 string selectedElementId = ((SamplesAndFormsViewModel)this.DataContext).SelectedAreaOfLaw.Attribute("id").Value;
+                this.m_currentLevel = 0;
                 this.SelecteItem(selectedElementId, this.tvAreaOflaw.Items, this.tvAreaOflaw.ItemContainerGenerator);
             }
             catch (Exception ex)

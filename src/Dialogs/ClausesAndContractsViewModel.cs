@@ -98,9 +98,9 @@ namespace Telbeno.Lmo.Dialogs
                 m_selectedAreaOfLaws = new ObservableCollection<XElement>();
 
                 ConfigElement = Preferences.Current.ConfigDocument.Element("configuration");
-                // This appends the user preferences to the shared configuration element every time
-                // a view model is created. The "preferences" lookups below use Descendants, so
-                // they read every copy that has been appended.
+                // This appends a copy of the user preferences to the configuration element.
+                // ConfigDocument reads Config.xml afresh for each view model, so the "preferences"
+                // lookups below find this one copy, with the current choices.
                 ConfigElement.Add(Preferences.Current.UserPreferencesElement);
 
                 AreaOfLaws = ConfigElement.Element("clausesandcontracts").Element("casesareasoflaw").Elements("casesareaoflaw");
