@@ -43,7 +43,8 @@ namespace Telbeno.Lmo.Common
         HelpFeedback,
         HelpLmoHelp,
         HelpLmoSupport,
-        HelpNonTechSupport
+        HelpNonTechSupport,
+        HelpTechSupport
     }
 
     public enum ClientIdState

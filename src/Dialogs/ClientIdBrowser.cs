@@ -95,6 +95,8 @@ namespace Telbeno.Lmo.Dialogs
         {
             try
             {
+                // A capture of an earlier call on this instance does not end this one.
+                _clientIdSet = false;
                 // The timeouts come from configuration. When a value is missing or does not parse,
                 // the defaults are 5 and 3 minutes.
                 if (!double.TryParse(TelbenoConfiguration.TelbenoConfigurationInstance.GetSingleValue("BrowserTimeOut"), out _browserTimeout))
@@ -261,7 +263,8 @@ namespace Telbeno.Lmo.Dialogs
 
                 }
                 #endregion
-                if (_clientIdSet)
+                // After a timeout, a capture the worker makes late is not stored.
+                else if (_clientIdSet)
                 {
                     NavigateUrl();
                 }
@@ -306,6 +309,7 @@ namespace Telbeno.Lmo.Dialogs
                 if (pKey != null)
                 {
                     exists = true;
+                    pKey.Close();
                 }
                 else
                 {
@@ -434,11 +438,10 @@ namespace Telbeno.Lmo.Dialogs
                     #endregion
 
                     string[] urlMatch = url.Split(new char[] { '?' });
-                    if (urlMatch.Length > 1)
+                    if (urlMatch.Length > 4)
                     {
-                        // The cancel check reads the fifth '?'-separated part, but the guard only
-                        // ensures two parts. Shorter addresses throw, and GetMetadata returns
-                        // false through its catch.
+                        // The cancel check reads the fifth '?'-separated part; shorter addresses
+                        // are no cancel.
                         string[] splitChar = urlMatch[4].Split(new char[] { '=' });
                         if (splitChar[0].Equals("action", StringComparison.CurrentCultureIgnoreCase)
                                     && splitChar[1].Equals("cancel", StringComparison.CurrentCultureIgnoreCase))
@@ -559,18 +562,14 @@ namespace Telbeno.Lmo.Dialogs
                 {
                     if (disposing)
                     {
-                        // This assumes _process and _wbClientID are set. If either is null, the
-                        // call throws and the exception is logged.
-                        _process.Close();
-                        _process.Dispose();
-                        _wbClientID.Dispose();
+                        // _process is set only when the popup's process was found, and
+                        // _wbClientID is not created here.
+                        _process?.Close();
+                        _process?.Dispose();
+                        _wbClientID?.Dispose();
                     }
                 }
                 _disposed = true;
-                // Dispose(bool) calls itself here unconditionally, outside the _disposed check, so
-                // each call recurses until the stack runs out. A StackOverflowException cannot be
-                // caught by the surrounding catch, so this can end the process.
-                Dispose(disposing);
             }
             catch (Exception ex)
             {

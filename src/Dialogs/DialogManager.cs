@@ -102,9 +102,7 @@ namespace Telbeno.Lmo.Dialogs
             {
                 if (IsDialogOpen)
                 {
-                    // The flag is cleared here, so a later ClearDialog call will not close this
-                    // dialog and another manager can open a new one.
-                    IsDialogOpen = false;
+                    // The dialog stays open, so the flag stays set until ClearDialog closes it.
                     // Marshals the change onto the dialog's UI thread.
                     this.RunningDialog.Dispatcher.Invoke(DispatcherPriority.Normal,
                         (Action)(() =>
@@ -129,20 +127,19 @@ namespace Telbeno.Lmo.Dialogs
         }
 
         /// <summary>
-        /// Closes and disposes only while the flag is still set. The timer is stopped only if the
-        /// button is still hidden, which means it has not yet fired.
+        /// Closes and disposes the dialog of this manager, if it showed one, and stops its timer,
+        /// so that the timer can't touch the dialog of another manager later.
         /// </summary>
         public void ClearDialog()
         {
             try
             {
-                if (IsDialogOpen)
+                if (IsDialogOpen && this.RunningDialog != null)
                 {
                     IsDialogOpen = false;
                     this.RunningDialog.Close();
                     this.Dispose();
-                    // This reads the dialog after Close and Dispose have run.
-                    if (!this.RunningDialog.ButtonVisibility)
+                    if (timer != null)
                     {
                         timer.Stop();
                     }

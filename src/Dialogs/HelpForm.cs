@@ -124,7 +124,7 @@ namespace Telbeno.Lmo.Dialogs
         {
             Instrumentation.Current.InstrumentLog(
                 InstrumentationHelper.PrepareInstrumentationData(InstrumentationFunctionality.HelpPage.ToString(),
-                    InstrumentationCategory.HelpNonTechSupport.ToString(), OfficeAppType.ToString()));
+                    InstrumentationCategory.HelpTechSupport.ToString(), OfficeAppType.ToString()));
             Close();
 
             string mailId = TelbenoConfiguration.TelbenoConfigurationInstance.GetSingleValue("HelpTechSupportEmailId");
@@ -233,10 +233,6 @@ namespace Telbeno.Lmo.Dialogs
                 htmlWebBrowser.DocumentText = helpPageResource;
                 htmlWebBrowser.ScrollBarsEnabled = false;
                 htmlWebBrowser.DocumentCompleted += HtmlWebBrowserDocumentCompleted;
-                // If Document is still null here, the NullReferenceException is caught below and
-                // logged. The Navigating handler is then never attached and the browser is not
-                // explicitly shown.
-                htmlWebBrowser.Document.Click += DocumentClick;
                 htmlWebBrowser.Navigating += HtmlWebBrowserNavigating;
                 htmlWebBrowser.Visible = true;
                 htmlWebBrowser.Show();
@@ -352,6 +348,10 @@ namespace Telbeno.Lmo.Dialogs
                 // same control, since the handler is attached only there.
                 if (webBrowser != null)
                 {
+                    // The page's document exists only once it has loaded, so its clicks are
+                    // handled from here.
+                    htmlWebBrowser.Document.Click -= DocumentClick;
+                    htmlWebBrowser.Document.Click += DocumentClick;
                     var lmoFeedBackTag = htmlWebBrowser.Document.GetElementById("lmoFeedback");
 
                     if (lmoFeedBackTag != null)
@@ -723,8 +723,10 @@ namespace Telbeno.Lmo.Dialogs
                                 if (xmlElementDownloadUrl != null)
                                 {
                                     GetLatestVersionLink.Visible = true;
-                                    // The link spans the whole label text, and its LinkData
-                                    // carries the URL that GetLatestVersionLinkLinkClicked opens.
+                                    // The link spans the whole label text, in place of that of an
+                                    // earlier show, and its LinkData carries the URL that
+                                    // GetLatestVersionLinkLinkClicked opens.
+                                    GetLatestVersionLink.Links.Clear();
                                     GetLatestVersionLink.Links.Add(0, GetLatestVersionLink.Text.Length, xmlElementDownloadUrl.Value);
                                 }
                             }
