@@ -155,7 +155,8 @@ namespace Telbeno.Lmo.Dialogs
         {
             try
             {
-                if (e.Cancelled)
+                // A failed download is dropped like a cancelled one.
+                if (e.Cancelled || e.Error != null)
                 {
                     if (File.Exists(LMOSetUpPath))
                     {
@@ -187,14 +188,14 @@ namespace Telbeno.Lmo.Dialogs
         #endregion
 
         /// <summary>
-        /// Reads File stream in exclusive mode else waits for 1 second
+        /// Reads File stream in exclusive mode else waits for 1 second; null when there is no file
         /// </summary>
         private FileStream OpenClientDataStream()
         {
             FileInfo clientDataFile = new FileInfo(clientDataFilePath);
             FileStream clientDataStream = TryAndGetFileStream(clientDataFile, FileMode.Open, FileAccess.ReadWrite);
 
-            while (clientDataStream == null)
+            while (clientDataStream == null && File.Exists(clientDataFilePath))
             {
                 System.Threading.Thread.Sleep(TimeSpan.FromSeconds(1));
                 clientDataStream = TryAndGetFileStream(clientDataFile, FileMode.Open, FileAccess.ReadWrite);
@@ -426,11 +427,13 @@ namespace Telbeno.Lmo.Dialogs
            
             using (FileStream clientDataStream = OpenClientDataStream())
             {
-                clientDataFile = XDocument.Load(clientDataStream);
+                clientDataFile = clientDataStream == null ? null : XDocument.Load(clientDataStream);
             }
 
+            // Without the client data file or its setting, no choice is preselected.
+            XElement rbUserManualUpdate = clientDataFile?.Root.Element("UserManualUpdateSettings");
+            if (rbUserManualUpdate != null)
             {
-                XElement rbUserManualUpdate = clientDataFile.Root.Element("UserManualUpdateSettings");
                 if (rbUserManualUpdate.Attribute("Value").Value == "rbCheckNow")
                 {
                     rbCheckNow.IsChecked = true;
@@ -583,7 +586,7 @@ namespace Telbeno.Lmo.Dialogs
                     // XML file. If yes read the configuration and version details from the XML instead of configuring from HTTP service call. If no read from 
                     // HTTP service call
 
-                    if (configResult == "Not Modified" && !TelbenoVcmConfiguration.Current.ConfigLoaded)
+                    if (configResult == "Not Modified" && TelbenoVcmConfiguration.Current.ConfigLoaded)
                     {
                         configResult = ReadVersionDataFromVersionDataXml();
                     }
@@ -592,6 +595,16 @@ namespace Telbeno.Lmo.Dialogs
                 catch (ServerException srvEx)
                 {
                     AddInTrace.WriteException(srvEx);   
+                    // The second failure ends the check.
+                    if (retry)
+                    {
+                        throw new TelbenoServiceException(srvEx);
+                    }
+                }
+                catch (NullReferenceException nullEx)
+                {
+                    // VersionConfig.xml or its VCMProductId is missing.
+                    throw new TelbenoServiceException("Exception occurred while reading VersionConfig.xml", nullEx);
                 }
                 catch (WebException webEx)
                 {
@@ -601,14 +614,18 @@ namespace Telbeno.Lmo.Dialogs
                         if (response != null && response.StatusCode == HttpStatusCode.NotModified)
                         {
                             AddInTrace.WriteLine("HttpGetOfficeConfig Result: HTTP Status 304, Not Modified");
-                            if (!TelbenoVcmConfiguration.Current.ConfigLoaded)
+                            if (TelbenoVcmConfiguration.Current.ConfigLoaded)
                             {
                                 configResult = ReadVersionDataFromVersionDataXml();
+                                isSuccessMessage = true;
                             }
                         }
                     }
-                    AddInTrace.WriteException(webEx);  
-                    throw new TelbenoServiceException(webEx);
+                    if (!isSuccessMessage)
+                    {
+                        AddInTrace.WriteException(webEx);  
+                        throw new TelbenoServiceException(webEx);
+                    }
                 }
                 catch (TelbenoServiceException svcEx)
                 {
@@ -907,6 +924,11 @@ namespace Telbeno.Lmo.Dialogs
             if (!this.m_disposed)
             {
                 // If disposing is true, dispose all managed and unmanaged resources.
+                if (disposing)
+                {
+                    webClient.Dispose();
+                    window.Close();
+                }
             }
 
             this.m_disposed = true;

@@ -33,14 +33,14 @@ namespace Telbeno.Lmo.Dialogs
         }
 
         /// <summary>
-        /// Back conversion is unsupported. It is logged and null is returned, so edits are not
-        /// written back.
+        /// Back conversion is unsupported. It is logged and Binding.DoNothing is returned, so edits
+        /// are not written back.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             AddInTrace.WriteException(new NotSupportedException());
 
-            return null;
+            return Binding.DoNothing;
         }
     }
 }

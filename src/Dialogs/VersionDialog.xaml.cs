@@ -166,7 +166,7 @@ namespace Telbeno.Lmo.Dialogs
                     {
                         // The names are compared in upper case, so <B>, <b>, <BR> and <br/> are
                         // treated alike.
-                        var xmlElementName = reader.Name.ToUpper();
+                        var xmlElementName = reader.Name.ToUpperInvariant();
                         char previousChar;
                         switch (reader.NodeType)
                         {
@@ -349,11 +349,13 @@ namespace Telbeno.Lmo.Dialogs
                 // Existing LMO
                 if (File.Exists(TelbenoConfiguration.TelbenoConfigurationInstance.TelbenoFolderPath + "OfficeLmoAutoUpdaterService.exe"))
                 {
-                    // Process for AutoUpdater Service
-                    Process.Start(
+                    // Process for AutoUpdater Service; only its handle is released here
+                    using (Process.Start(
                         TelbenoConfiguration.TelbenoConfigurationInstance.TelbenoFolderPath
                         + "OfficeLmoAutoUpdaterService.exe",
-                        "/i LmoInstaller");
+                        "/i LmoInstaller"))
+                    {
+                    }
 
                     // Wait the configured number of seconds (10 by default) after calling the Autoupdater service.
                     if (!int.TryParse(ConfigurationManager.AppSettings["DelayBeforeCallingAutoUpdater"], out delayBeforeCallingAutoUpdater))
